@@ -286,7 +286,7 @@ namespace MystifyScreensaver
                 rocket.VelocityY += FlareArcDrift;
                 rocket.X += rocket.VelocityX;
                 rocket.Y += rocket.VelocityY;
-                this.canvas.DepositTrail(previousX, previousY, rocket.X, rocket.Y, 255, 235, 170, rocket.GlowRadius);
+                this.canvas.DepositTrail(previousX, previousY, rocket.X, rocket.Y, 255, 235, 170, rocket.GlowRadius, 1.0, 1.0, 1.0, 1.0);
                 if (rocket.Type == FireworkType.Palm)
                 {
                     this.particleSystem.SpawnEmber(previousX, previousY, rocket.X, rocket.Y, FireworkPalette.Gold, 34);

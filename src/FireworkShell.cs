@@ -272,22 +272,22 @@ namespace MystifyScreensaver
                     FireworkBursts.RadialBurst(x, y, color, random, particles,
                         count: 90, minSpeed: 2.0, maxSpeed: 3.8,
                         minLife: 45, maxLife: 70,
-                        coreFraction: 1.0, burnOut: 1.0);
+                        gravityScale: 1.0, dragScale: 1.0, twinkle: false);
                     break;
                 // Compared with Peony it has more particles, is slightly faster and lives longer,
-                // with a burnOut of 0.55 in place of 1.0.
+                // with a dragScale of 0.55 in place of 1.0.
                 case FireworkType.Chrysanthemum:
                     FireworkBursts.RadialBurst(x, y, color, random, particles,
                         count: 110, minSpeed: 2.2, maxSpeed: 4.0,
                         minLife: 75, maxLife: 100,
-                        coreFraction: 1.0, burnOut: 0.55);
+                        gravityScale: 1.0, dragScale: 0.55, twinkle: false);
                     break;
                 // The slowest and longest-lived of the three radial bursts.
                 case FireworkType.Willow:
                     FireworkBursts.RadialBurst(x, y, FireworkPalette.Charcoal(random), random, particles,
                         count: 70, minSpeed: 1.2, maxSpeed: 2.6,
                         minLife: 95, maxLife: 135,
-                        coreFraction: 2.3, burnOut: 1.7);
+                        gravityScale: 2.3, dragScale: 1.7, twinkle: false);
                     break;
                 case FireworkType.Ring:
                     FireworkBursts.Ring(x, y, color, random, particles);

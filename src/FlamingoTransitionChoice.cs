@@ -82,7 +82,7 @@ namespace MystifyScreensaver
                 return new FlamingoTransitionChoice(FlamingoTransitionKind.Blur, new Point(0.5, 0.5), 0);
             }
 
-            return new FlamingoTransitionChoice((random.Next(2) == 0) ? FlamingoTransitionKind.VenetianHorizontal : FlamingoTransitionKind.VenetianVertical, new Point(0.5, 0.5), 0);
+            return new FlamingoTransitionChoice((random.Next(2) == 0) ? FlamingoTransitionKind.VenetianBlindsHorizontal : FlamingoTransitionKind.VenetianBlindsVertical, new Point(0.5, 0.5), 0);
         }
     }
 }
