@@ -677,6 +677,43 @@ namespace MystifyScreensaver
             }
         }
 
+        public static void FountainSpark(double x, double y, Color color, Random random, List<FireworkParticle> particles)
+        {
+            Fountain(x, y, color, random, particles, minSpeed: 2.0, maxSpeed: 3.2, minLife: 70, maxLife: 110);
+        }
+
+        // The same spray as FountainSpark, thrown higher and burning longer.
+        public static void FountainPrice(double x, double y, Color color, Random random, List<FireworkParticle> particles)
+        {
+            Fountain(x, y, color, random, particles, minSpeed: 2.8, maxSpeed: 4.0, minLife: 110, maxLife: 160);
+        }
+
+        private static void Fountain(double x, double y, Color color, Random random, List<FireworkParticle> particles,
+            double minSpeed, double maxSpeed, int minLife, int maxLife)
+        {
+            int particleCount = 60 + random.Next(30);
+
+            for (int index = 0; index < particleCount; index++)
+            {
+                // A narrower cone than CakeFan's, ±0.2 rad around straight up, in the shell
+                // colour only; the sparks arc back down under full gravity.
+                double angle = -Math.PI / 2 + (random.NextDouble() - 0.5) * 0.4;
+                double speed = minSpeed + random.NextDouble() * (maxSpeed - minSpeed);
+
+                particles.Add(new FireworkParticle
+                {
+                    X = x,
+                    Y = y,
+                    VelocityX = Math.Cos(angle) * speed,
+                    VelocityY = Math.Sin(angle) * speed,
+                    Life = minLife + random.Next(maxLife - minLife),
+                    Color = color,
+                    GravityScale = 1,
+                    DragScale = 1,
+                });
+            }
+        }
+
         public static void Tourbillion(double x, double y, Color color, Random random, List<FireworkParticle> particles)
         {
             int particleCount = 5 + random.Next(4);

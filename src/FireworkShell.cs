@@ -11,8 +11,8 @@ namespace MystifyScreensaver
     {
         /// <summary>
         /// Each of the 29 entries has a 1/29 chance. Unlike the weighted draw, Heart, Diamond, Club
-        /// and Spade appear here at full odds. Flare, Smiley, CardSuits, CakeFan and Tourbillion
-        /// never appear.
+        /// and Spade appear here at full odds. Flare, Smiley, CardSuits, CakeFan, Tourbillion,
+        /// FountainSpark and FountainPrice never appear.
         /// </summary>
         private static readonly FireworkType[] NoiseFinaleTypes =
         {
@@ -357,6 +357,12 @@ namespace MystifyScreensaver
                     break;
                 case FireworkType.Tourbillion:
                     FireworkBursts.Tourbillion(x, y, color, random, particles);
+                    break;
+                case FireworkType.FountainSpark:
+                    FireworkBursts.FountainSpark(x, y, color, random, particles);
+                    break;
+                case FireworkType.FountainPrice:
+                    FireworkBursts.FountainPrice(x, y, color, random, particles);
                     break;
                 case FireworkType.Saturn:
                     FireworkBursts.Saturn(x, y, color, random, particles);

@@ -40,6 +40,8 @@ namespace MystifyScreensaver
         Saturn,
         Star,
         CardSuits,
-        Flare
+        Flare,
+        FountainSpark,
+        FountainPrice
     }
 }
