@@ -57,6 +57,10 @@ namespace MystifyScreensaver
             // The drawn rectangle moves across its overflow on each axis, between the two pan anchors.
             double panX = -(drawnWidth - bounds.Width);
             double panY = -(drawnHeight - bounds.Height);
+            // The pan runs on through the incoming transition, the display and the outgoing one,
+            // up to about 1.13. Past 1 the photo would slide beyond its overflow and bare an
+            // edge, so it stops at the end anchor.
+            panAmount = Math.Min(panAmount, 1.0);
             double x = panStart.X + (panEnd.X - panStart.X) * panAmount;
             double y = panStart.Y + (panEnd.Y - panStart.Y) * panAmount;
             // An anchor of 0 aligns the left or top edges, 1 the right or bottom edges, and 0.5
