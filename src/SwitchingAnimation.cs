@@ -1,10 +1,11 @@
+using System;
 using System.Windows;
 using System.Windows.Media;
 
 namespace MystifyScreensaver
 {
     // Wraps one animation (the one in use right now) so new ones can swap in without the screen-window code having to track which one is currently running.
-    internal sealed class SwitchingAnimation : IAnimation
+    internal sealed class SwitchingAnimation : IAnimation, IDisposable
     {
         private IAnimation current;
         /// <summary>
@@ -37,13 +38,20 @@ namespace MystifyScreensaver
         }
 
         // The replacement animation gets a fresh Initialize with the last bounds
-        // seen, then takes over updating and rendering.
+        // seen, then takes over updating and rendering; the one it replaces is disposed.
         public void SwapTo(IAnimation next)
         {
             // The next animation is initialized before it becomes current, so it is never updated
             // or rendered without its state.
             next.Initialize(lastBounds);
+            (current as IDisposable)?.Dispose();
             current = next;
+        }
+
+        // The host disposes only this wrapper, so the animation inside is disposed here.
+        public void Dispose()
+        {
+            (current as IDisposable)?.Dispose();
         }
     }
 }
