@@ -179,19 +179,20 @@ namespace MystifyScreensaver
             FlamingoSlide incoming, double outgoingPan, double incomingPan, double progress)
         {
             // Blur rises from 0 to 12 on the outgoing photo while the incoming one sharpens from
-            // 12 to 0, and the two cross-fade. At progress 0.5 both sit at softness 6 and opacity
+            // 12 to 0 and fades in over it. The outgoing photo stays opaque underneath so the
+            // picture never dims: at progress 0.5 both sit at softness 6 and incoming at opacity
             // 0.5.
             double outgoingBlur = progress * BlurSoftnessMaximum;
             double incomingBlur = (1.0 - progress) * BlurSoftnessMaximum;
 
-            DrawSoftenedSlide(drawingContext, bounds, outgoing, outgoingPan, 1.0 - progress, outgoingBlur);
+            DrawSoftenedSlide(drawingContext, bounds, outgoing, outgoingPan, 1.0, outgoingBlur);
             DrawSoftenedSlide(drawingContext, bounds, incoming, incomingPan, progress, incomingBlur);
         }
 
         private static void DrawSoftenedSlide(DrawingContext drawingContext, Size bounds, FlamingoSlide slide,
             double panAmount, double opacity, double softness)
         {
-            // Skips the outgoing photo at progress 1 and the incoming one at progress 0.
+            // Skips the incoming photo at progress 0.
             if (opacity <= 0.0)
             {
                 return;

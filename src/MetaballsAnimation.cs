@@ -515,6 +515,11 @@ namespace MystifyScreensaver
             blobVelocityX[index] *= Damping;
             blobVelocityY[index] *= Damping;
 
+            // Clamped before the move, so a blob travels at most MaxSpeed per update however hard
+            // its contacts pushed it. The edge stops below only lower the speed, so every update
+            // also starts at or below MaxSpeed.
+            ClampSpeed(index);
+
             blobX[index] += blobVelocityX[index];
             blobY[index] += blobVelocityY[index];
 
@@ -552,9 +557,6 @@ namespace MystifyScreensaver
                     blobVelocityY[index] = 0.0;
                 }
             }
-
-            // Applied last so every update starts at or below MaxSpeed.
-            ClampSpeed(index);
         }
 
         private void ClampSpeed(int index)

@@ -30,9 +30,10 @@ namespace MystifyScreensaver
             switch (choice.Kind)
             {
                 case FlamingoTransitionKind.Crossfade:
-                    // The opacities are complementary: only outgoing shows at progress 0 and only
-                    // incoming at 1.
-                    outgoing.Draw(drawingContext, bounds, outgoingPan, 1.0 - progress);
+                    // The outgoing slide stays opaque underneath and the incoming one fades in over
+                    // it, so the two always sum to the full picture: only outgoing shows at
+                    // progress 0 and only incoming at 1.
+                    outgoing.Draw(drawingContext, bounds, outgoingPan, 1.0);
                     incoming.Draw(drawingContext, bounds, incomingPan, progress);
                     break;
 
