@@ -192,7 +192,7 @@ namespace MystifyScreensaver
 
         /// <summary>
         /// Walkers move round-robin, one step each, until enough have stuck or the step budget runs
-        /// out. The kill margin is recomputed every step because a Freeze can raise maxRadius.
+        /// out. The kill radius is recomputed every step because a Freeze can raise maxRadius.
         /// </summary>
         private void GrowCluster(int stickTarget)
         {
@@ -201,8 +201,8 @@ namespace MystifyScreensaver
             int walker = 0;
             for (int step = 0; settled < stickTarget && step < stepBudget; step++)
             {
-                double killMargin = maxRadius + SpawnMargin + KillMargin;
-                if (AdvanceWalker(walker, killMargin * killMargin))
+                double killRadius = maxRadius + SpawnMargin + KillMargin;
+                if (AdvanceWalker(walker, killRadius * killRadius))
                 {
                     settled++;
                 }

@@ -94,7 +94,7 @@ namespace MystifyScreensaver
             int centerY;
             ChooseCenter(out centerX, out centerY);
 
-            DlaCluster recycled;
+            DlaCluster newCluster;
             for (int index = 0; index < clusters.Count; index++)
             {
                 if (!clusters[index].Alive)
@@ -104,10 +104,10 @@ namespace MystifyScreensaver
                 }
             }
 
-            recycled = new DlaCluster(columns, rows, random, walkerCount, dissolveRadiusFraction);
-            recycled.Restart(centerX, centerY);
-            clusters.Add(recycled);
-            return recycled;
+            newCluster = new DlaCluster(columns, rows, random, walkerCount, dissolveRadiusFraction);
+            newCluster.Restart(centerX, centerY);
+            clusters.Add(newCluster);
+            return newCluster;
         }
 
         /// <summary>

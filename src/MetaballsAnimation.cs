@@ -99,7 +99,7 @@ namespace MystifyScreensaver
         {
             // Hue drift in degrees grows by 0.6 per update, so the wheel turns once every 600
             // updates.
-            double drift = stepCount * 0.6;
+            double drift = stepCount * HueDriftPerStep;
             int pixel = 0;
             for (int row = 0; row < rows; row++)
             {
@@ -126,9 +126,9 @@ namespace MystifyScreensaver
 
                     if (level <= 0.0)
                     {
-                        pixelBuffer[offset] = 16;
-                        pixelBuffer[offset + 1] = 8;
-                        pixelBuffer[offset + 2] = 8;
+                        pixelBuffer[offset] = (byte)BackgroundBlue;
+                        pixelBuffer[offset + 1] = (byte)BackgroundGreen;
+                        pixelBuffer[offset + 2] = (byte)BackgroundRed;
                         pixelBuffer[offset + 3] = 255;
                         pixel++;
                         continue;
@@ -338,7 +338,7 @@ namespace MystifyScreensaver
                         double normalY = deltaY / distance;
                         // Rest distance is 60% of the summed radii: blobs with radii 3 and 4 touch
                         // below 7 and repel below 4.2.
-                        double contactDistance = (blobRadius[first] + blobRadius[second]) * RestFactor;
+                        double restDistance = (blobRadius[first] + blobRadius[second]) * RestFactor;
 
                         double relativeVelocityX = blobVelocityX[second] - blobVelocityX[first];
                         double relativeVelocityY = blobVelocityY[second] - blobVelocityY[first];
@@ -359,9 +359,9 @@ namespace MystifyScreensaver
                             blobVelocityY[second] += impulseY;
                         }
 
-                        if (distance < contactDistance)
+                        if (distance < restDistance)
                         {
-                            double push = RepelStrength * (contactDistance - distance);
+                            double push = RepelStrength * (restDistance - distance);
                             // The sideways part acts only on x and always pushes the right-hand
                             // blob further right, so even a vertically stacked pair with deltaX of
                             // 0 slides apart.
@@ -378,11 +378,11 @@ namespace MystifyScreensaver
                         {
                             // The larger of the two clumps, as counted in the previous update,
                             // decides the bonus.
-                            int clumpSize = Math.Max(clumpSizePerBall[first], clumpSizePerBall[second]);
+                            int largerClumpSize = Math.Max(clumpSizePerBall[first], clumpSizePerBall[second]);
                             // Size 1 gives 5 times the base pull, size 4 gives 2 times, and size
                             // 100 gives 1.04 times.
-                            double bonus = 1.0 + SmallGroupBonus / clumpSize;
-                            double pull = AttractStrength * bonus * (distance - contactDistance);
+                            double bonus = 1.0 + SmallGroupBonus / largerClumpSize;
+                            double pull = AttractStrength * bonus * (distance - restDistance);
 
                             blobVelocityX[first] += normalX * pull;
                             blobVelocityY[first] += normalY * pull;
@@ -561,14 +561,14 @@ namespace MystifyScreensaver
 
         private void ClampSpeed(int index)
         {
-            double velocity = blobVelocityX[index] * blobVelocityX[index]
+            double speedSquared = blobVelocityX[index] * blobVelocityX[index]
                             + blobVelocityY[index] * blobVelocityY[index];
 
-            if (velocity > MaxSpeed * MaxSpeed)
+            if (speedSquared > MaxSpeed * MaxSpeed)
             {
-                double magnitude = MaxSpeed / Math.Sqrt(velocity);
-                blobVelocityX[index] *= magnitude;
-                blobVelocityY[index] *= magnitude;
+                double scale = MaxSpeed / Math.Sqrt(speedSquared);
+                blobVelocityX[index] *= scale;
+                blobVelocityY[index] *= scale;
             }
         }
     }
