@@ -79,9 +79,9 @@ namespace MystifyScreensaver
             }
 
             // Holds how many photos have been shown at least once.
-            int unseenCount = CountUniqueSeen();
+            int seenCount = CountUniqueSeen();
             int chosen;
-            if (unseenCount < configuredMinimum)
+            if (seenCount < configuredMinimum)
             {
                 chosen = PickUnseen(random, excludedIndex);
             }

@@ -234,25 +234,25 @@ namespace MystifyScreensaver
         /// </summary>
         private static double MaxCornerDistance(double centerX, double centerY, double width, double height)
         {
-            double distanceA = Hypotenuse(centerX - 0.0, centerY - 0.0);
-            double distanceB = Hypotenuse(centerX - width, centerY - 0.0);
-            double distanceC = Hypotenuse(centerX - 0.0, centerY - height);
-            double distanceD = Hypotenuse(centerX - width, centerY - height);
-            double candidate = Math.Max(0.0, distanceA);
-            if (distanceB > candidate)
+            double topLeftDistance = Hypotenuse(centerX, centerY);
+            double topRightDistance = Hypotenuse(centerX - width, centerY);
+            double bottomLeftDistance = Hypotenuse(centerX, centerY - height);
+            double bottomRightDistance = Hypotenuse(centerX - width, centerY - height);
+            double farthest = topLeftDistance;
+            if (topRightDistance > farthest)
             {
-                candidate = distanceB;
+                farthest = topRightDistance;
             }
-            if (distanceC > candidate)
+            if (bottomLeftDistance > farthest)
             {
-                candidate = distanceC;
+                farthest = bottomLeftDistance;
             }
-            if (distanceD > candidate)
+            if (bottomRightDistance > farthest)
             {
-                candidate = distanceD;
+                farthest = bottomRightDistance;
             }
 
-            return candidate;
+            return farthest;
         }
 
         private static double Hypotenuse(double deltaX, double deltaY)

@@ -22,7 +22,7 @@ namespace MystifyScreensaver
         private const int MinimumTransitionFrames = 45;
         private const int MaximumTransitionFrames = 75;
         // Fraction of the pan travelled per frame.
-        private const double PanUnitsPerFrame = 0.0022222222222222222;
+        private const double PanUnitsPerFrame = 1.0 / 450;
 
         private readonly Random random;
         private readonly FlamingoPhotoLibrary library;
@@ -59,7 +59,7 @@ namespace MystifyScreensaver
 
         public void Update(Size bounds)
         {
-            // 0.00222… is 1/450, so panning from one anchor to the other takes 450 updates.
+            // Panning from one anchor to the other takes 450 updates.
             currentPanAmount += PanUnitsPerFrame;
             // The incoming photo pans from its own zero during the transition.
             if (nextSlide != null)

@@ -172,14 +172,13 @@ namespace MystifyScreensaver
             // progress 0.5, edge is 0.61, so the mask is opaque up to 0.39 and clear from 0.61.
             double edge = progress * (1.0 + feather);
             double clearEdge = edge - feather;
-            double revealEdge = edge;
 
             Color opaque = Color.FromArgb(255, 255, 255, 255);
             Color transparent = Color.FromArgb(0, 255, 255, 255);
 
             // Stops are added in rising offset order. The two early returns cover a band lying
             // wholly before or wholly after the 0..1 range.
-            if (revealEdge <= 0.0)
+            if (edge <= 0.0)
             {
                 mask.GradientStops.Add(new GradientStop(transparent, 0.0));
                 mask.GradientStops.Add(new GradientStop(transparent, 1.0));
@@ -207,7 +206,7 @@ namespace MystifyScreensaver
                 mask.GradientStops.Add(new GradientStop(opaque, clearEdge));
             }
 
-            if (revealEdge >= 1.0)
+            if (edge >= 1.0)
             {
                 // The band's opacity where it crosses offset 1, rising from 0 to 1 as the trailing
                 // edge approaches 1.
@@ -216,7 +215,7 @@ namespace MystifyScreensaver
             }
             else
             {
-                mask.GradientStops.Add(new GradientStop(transparent, revealEdge));
+                mask.GradientStops.Add(new GradientStop(transparent, edge));
                 mask.GradientStops.Add(new GradientStop(transparent, 1.0));
             }
         }
@@ -472,17 +471,17 @@ namespace MystifyScreensaver
             particle.DepositBlue = blue;
         }
 
-        private void SampleBlendedPalette(double parameter, out double red, out double green, out double blue)
+        private void SampleBlendedPalette(double position, out double red, out double green, out double blue)
         {
             double currentRed;
             double currentGreen;
             double currentBlue;
-            palettes[currentPaletteIndex].Sample(parameter, out currentRed, out currentGreen, out currentBlue);
+            palettes[currentPaletteIndex].Sample(position, out currentRed, out currentGreen, out currentBlue);
 
             double nextRed;
             double nextGreen;
             double nextBlue;
-            palettes[nextPaletteIndex].Sample(parameter, out nextRed, out nextGreen, out nextBlue);
+            palettes[nextPaletteIndex].Sample(position, out nextRed, out nextGreen, out nextBlue);
 
             red = currentRed + (nextRed - currentRed) * paletteBlend;
             green = currentGreen + (nextGreen - currentGreen) * paletteBlend;
@@ -599,12 +598,12 @@ namespace MystifyScreensaver
             this.stops = stops;
         }
 
-        public void Sample(double parameter, out double red, out double green, out double blue)
+        public void Sample(double position, out double red, out double green, out double blue)
         {
-            // parameter is expected in 0..1, and there must be at least two stops. With four
+            // position is expected in 0..1, and there must be at least two stops. With four
             // stops, 0.5 scales to 1.5, halfway between stops 1 and 2. The clamp lets 1.0 land
             // exactly on the last stop instead of indexing past it.
-            double scaled = parameter * (stops.Length - 1);
+            double scaled = position * (stops.Length - 1);
             int segment = (int)scaled;
             if (segment > stops.Length - 2)
             {
@@ -724,14 +723,14 @@ namespace MystifyScreensaver
             double diagonal = Math.Sqrt(bounds.Width * bounds.Width + bounds.Height * bounds.Height);
             // Between updates, the zoom is extrapolated by the interpolation fraction of one
             // update's step, so motion stays smooth at any frame rate.
-            double step = phase + interpolation * ZoomSpeedPerStep;
+            double renderPhase = phase + interpolation * ZoomSpeedPerStep;
             // The centre wanders within 32 % to 68 % of each dimension. The X and Y rates differ,
             // so the two axes drift out of step.
-            double originX = bounds.Width * (0.5 + CenterDriftAmplitude * Math.Sin(step * CenterDriftRateX + centerDriftPhaseX));
-            double originY = bounds.Height * (0.5 + CenterDriftAmplitude * Math.Sin(step * CenterDriftRateY + centerDriftPhaseY));
-            double frac = step - Math.Floor(step);
-            double spinBase = step * SpinPerPeriod;
-            double hueDrift = step * HueDriftPerPeriod;
+            double originX = bounds.Width * (0.5 + CenterDriftAmplitude * Math.Sin(renderPhase * CenterDriftRateX + centerDriftPhaseX));
+            double originY = bounds.Height * (0.5 + CenterDriftAmplitude * Math.Sin(renderPhase * CenterDriftRateY + centerDriftPhaseY));
+            double frac = renderPhase - Math.Floor(renderPhase);
+            double spinBase = renderPhase * SpinPerPeriod;
+            double hueDrift = renderPhase * HueDriftPerPeriod;
             double r0 = diagonal * 1.1;
 
             // This is the index where the radius first falls below CullMinRadius, plus a margin.
@@ -743,9 +742,9 @@ namespace MystifyScreensaver
             for (int i = -1; i <= maxIdx; i++)
             {
                 double fracIdx = i - frac;
-                // Radius depends on i - frac. When step crosses an integer and frac drops back to
+                // Radius depends on i - frac. When renderPhase crosses an integer and frac drops back to
                 // 0, ring i takes over exactly where ring i-1 was. Rotation and hue also use
-                // fracIdx, so the wrap is seamless. As step grows, every ring expands outward.
+                // fracIdx, so the wrap is seamless. As renderPhase grows, every ring expands outward.
                 double radius = r0 * Math.Pow(RingRatio, fracIdx);
                 if (radius < CullMinRadius || radius > diagonal * 1.7)
                 {
@@ -818,7 +817,7 @@ namespace MystifyScreensaver
         private readonly System.Drawing.Rectangle monitorPixelBounds;
         private readonly AnimationHost animationHost;
         private readonly bool escapeOnlyExit;
-        private Point lastMousePosition;
+        private Point initialMousePosition;
         private bool mousePositionInitialized;
 
         public FullScreenWindow(System.Drawing.Rectangle monitorPixelBounds, IAnimation animation, bool escapeOnlyExit)
@@ -878,15 +877,15 @@ namespace MystifyScreensaver
             // appears is not taken as movement.
             if (!mousePositionInitialized)
             {
-                lastMousePosition = currentPosition;
+                initialMousePosition = currentPosition;
                 mousePositionInitialized = true;
                 return;
             }
 
             // The baseline is never updated, so slow drift adds up. Once the pointer ends up more
             // than 12 units from its first position on either axis, the screensaver exits.
-            double deltaX = Math.Abs(currentPosition.X - lastMousePosition.X);
-            double deltaY = Math.Abs(currentPosition.Y - lastMousePosition.Y);
+            double deltaX = Math.Abs(currentPosition.X - initialMousePosition.X);
+            double deltaY = Math.Abs(currentPosition.Y - initialMousePosition.Y);
 
             if (deltaX > MouseMoveThreshold || deltaY > MouseMoveThreshold)
             {
