@@ -49,15 +49,14 @@ namespace MystifyScreensaver
         /// </summary>
         public static void Ring(double x, double y, Color color, Random random, List<FireworkParticle> particles)
         {
-            const double maxRadius = 2.9;
+            const double baseRadius = 2.9;
             const int particleCount = 76;
             double circleStep = Math.PI * 2 / particleCount;
             double tiltAngle = random.NextDouble() * Math.PI * 2;
-            double tiltCosine = 0.35 + random.NextDouble() * 0.4;
-            // tiltSine and tiltSineOther hold the cosine and sine of tiltAngle. Together they
-            // rotate each flattened velocity by that angle.
-            double tiltSine = Math.Cos(tiltAngle);
-            double tiltSineOther = Math.Sin(tiltAngle);
+            double squash = 0.35 + random.NextDouble() * 0.4;
+            // Together tiltCosine and tiltSine rotate each flattened velocity by tiltAngle.
+            double tiltCosine = Math.Cos(tiltAngle);
+            double tiltSine = Math.Sin(tiltAngle);
 
             for (int index = 0; index < particleCount; index++)
             {
@@ -66,16 +65,16 @@ namespace MystifyScreensaver
                 double angle = index * circleStep + (random.NextDouble() - 0.5) * circleStep * 0.5;
                 // Each star's radius varies by ±10%, giving speeds of about 2.61 to 3.19 before
                 // squashing.
-                double radius = 0.9 + random.NextDouble() * 0.2;
-                double flatX = Math.Cos(angle) * maxRadius * radius;
-                double flatY = Math.Sin(angle) * maxRadius * radius * tiltCosine;
+                double radiusScale = 0.9 + random.NextDouble() * 0.2;
+                double flatX = Math.Cos(angle) * baseRadius * radiusScale;
+                double flatY = Math.Sin(angle) * baseRadius * radiusScale * squash;
 
                 particles.Add(new FireworkParticle
                 {
                     X = x,
                     Y = y,
-                    VelocityX = flatX * tiltSine - flatY * tiltSineOther,
-                    VelocityY = flatX * tiltSineOther + flatY * tiltSine,
+                    VelocityX = flatX * tiltCosine - flatY * tiltSine,
+                    VelocityY = flatX * tiltSine + flatY * tiltCosine,
                     Life = 55 + random.Next(20),
                     Color = color,
                     GravityScale = 0.7,

@@ -204,10 +204,10 @@ namespace MystifyScreensaver
                     }
 
                     double sampleBrightnessScale = tailBrightnessScale + (headBrightnessScale - tailBrightnessScale) * unclampedFraction;
-                    double strength = Math.Sqrt(sampleDistanceSquared);
+                    double sampleDistance = Math.Sqrt(sampleDistanceSquared);
                     // This uses the same falloff as the blob kernels: 1 on the centre line and
                     // 1/(sampleRadius + 1) at the edge.
-                    double brightness = 1 - strength / (sampleRadius + 1);
+                    double brightness = 1 - sampleDistance / (sampleRadius + 1);
                     int destinationIndex = cellY * columns + cellX;
                     red[destinationIndex] += (float)(depositRed * sampleBrightnessScale * brightness);
                     green[destinationIndex] += (float)(depositGreen * sampleBrightnessScale * brightness);

@@ -60,7 +60,7 @@ namespace MystifyScreensaver
         private int framesUntilFinale;
 
         /// <summary>Frames of finale quiet left: no new launches while a centerpiece is rising.</summary>
-        private int finaleBusy;
+        private int finaleQuietFrames;
 
         public FireworkDirector(Random random, FireworkCanvas canvas, FireworkParticleSystem particleSystem, int columns, int rows)
         {
@@ -76,9 +76,9 @@ namespace MystifyScreensaver
         {
             // The quiet counter runs down before the finale check, so a finale started this frame
             // keeps its full count.
-            if (this.finaleBusy > 0)
+            if (this.finaleQuietFrames > 0)
             {
-                this.finaleBusy -= 1;
+                this.finaleQuietFrames -= 1;
             }
 
             // The finale is checked before the launch timer. A finale that fires this frame
@@ -93,7 +93,7 @@ namespace MystifyScreensaver
             this.framesUntilNextLaunch -= 1;
             if (this.framesUntilNextLaunch <= 0)
             {
-                if (this.finaleBusy <= 0)
+                if (this.finaleQuietFrames <= 0)
                 {
                     this.LaunchRocket();
                 }
@@ -165,13 +165,13 @@ namespace MystifyScreensaver
             double launchX = this.ChooseOrigin(targetX);
             // Screen y grows downward, so the climb is the bottom row minus the target row.
             double climb = (this.rows - 1) - targetY;
-            const double Gravity = 0.07;
+            const double TwiceGravity = 0.07;
             // With a fall of 0.035 per frame, v = sqrt(2 * 0.035 * climb) stops exactly at the
             // target height. A climb of 100 gives v ≈ 2.65.
-            double launchSpeed = Math.Sqrt(Gravity * climb);
+            double launchSpeed = Math.Sqrt(TwiceGravity * climb);
             // This is the frame count to the apex, v / 0.035; a climb of 100 takes about 75.6
             // frames. Spreading the horizontal run over it makes the apex land on targetX.
-            double flightTime = launchSpeed / (Gravity / 2);
+            double flightTime = launchSpeed / (TwiceGravity / 2);
             double velocityX = (targetX - launchX) / flightTime;
 
             this.rockets.Add(new Rocket
@@ -193,8 +193,8 @@ namespace MystifyScreensaver
             // A flare overshoots its target by FlareArcHeight rows, then bursts on the way down
             // when it crosses DetonateY.
             double climb = (this.rows - 1) - targetY + FlareArcHeight;
-            const double Gravity = 0.07;
-            double launchSpeed = Math.Sqrt(Gravity * climb);
+            const double TwiceGravity = 0.07;
+            double launchSpeed = Math.Sqrt(TwiceGravity * climb);
             // The drift is at most ±0.0175 columns per frame, so a flare bursts nearly straight
             // above its origin.
             double velocityX = (this.random.NextDouble() - 0.5) * FlareArcDrift;
@@ -242,7 +242,7 @@ namespace MystifyScreensaver
         {
             this.pendingRockets.Add(new PendingRocket
             {
-                FramesUntil = delay,
+                FramesUntilLaunch = delay,
                 TargetX = targetX,
                 TargetY = targetY,
                 Type = type,
@@ -259,8 +259,8 @@ namespace MystifyScreensaver
             for (int i = this.pendingRockets.Count - 1; i >= 0; i -= 1)
             {
                 PendingRocket pending = this.pendingRockets[i];
-                pending.FramesUntil -= 1;
-                if (pending.FramesUntil <= 0)
+                pending.FramesUntilLaunch -= 1;
+                if (pending.FramesUntilLaunch <= 0)
                 {
                     this.LaunchAimedRocket(pending.TargetX, pending.TargetY, pending.Type, pending.Color, pending.Scale, pending.FloatMode);
                     // Removal swaps with the last entry, so the list order is not preserved.
@@ -418,7 +418,7 @@ namespace MystifyScreensaver
             const int FlagGridColumns = 26;
             const double FlagRowPitchScale = 1.15;
 
-            this.finaleBusy = 580;
+            this.finaleQuietFrames = 580;
             // One pitch covers the flag width: on 260 columns it is 4.62 cells wide and 5.313
             // tall, so the 13 rows span about 69 rows ending at 0.48 of the height.
             double pitch = (this.columns * FlagWidthFraction) / FlagGridColumns;
@@ -426,18 +426,17 @@ namespace MystifyScreensaver
             double pitchY = pitch * FlagRowPitchScale;
             double topY = (this.rows * FlagBottomFraction) - (FlagGridRows * pitchY);
             double leftX = (this.columns * 0.5) - ((FlagGridColumns * pitchX) * 0.5);
-            double framesUpTo(double climb) => FlareDetonationTime(climb);
             // This climb is measured to the center of grid row 0, the highest cell. Its flight is
-            // the longest, so every rise below is zero or positive.
-            double bottomClimb = (this.rows - 1) - (topY + pitchY * 0.5);
-            double detonationAnchor = framesUpTo(bottomClimb);
+            // the longest, so every row delay below is zero or positive.
+            double topRowClimb = (this.rows - 1) - (topY + pitchY * 0.5);
+            double detonationAnchor = FlareDetonationTime(topRowClimb);
             for (int row = 0; row < FlagGridRows; row += 1)
             {
                 double cellY = topY + ((row + 0.5) * pitchY);
                 double climb = (this.rows - 1) - cellY;
                 // Lower rows fly for less time, so they wait the difference and burst together
                 // with row 0.
-                int rise = (int)Math.Round(detonationAnchor - framesUpTo(climb));
+                int rowDelay = (int)Math.Round(detonationAnchor - FlareDetonationTime(climb));
                 for (int column = 0; column < FlagGridColumns; column += 1)
                 {
                     double x = leftX + ((column + 0.5) * pitchX);
@@ -445,7 +444,7 @@ namespace MystifyScreensaver
                     // look mechanical.
                     double aim = cellY + ((this.random.NextDouble() - 0.5) * pitchX * 0.3);
                     // Next(7) adds 0 to 6 frames of slack per cell.
-                    int delay = rise + this.random.Next(7);
+                    int delay = rowDelay + this.random.Next(7);
                     Color color = this.FlagCellColor(row, column);
                     this.ScheduleRocket(delay, x, aim, FireworkType.Flare, color, 1.0, FloatMode.Never);
                 }
@@ -467,27 +466,27 @@ namespace MystifyScreensaver
                     this.ScheduleRocket(delay, x, y, FireworkType.SaluteCrackle, FireworkPalette.Silver, 1.0);
                 }
             }
-            const int MinGazerFrames = 6;
-            const int GazerRangeFrames = 5;
-            const int FinaleGazerWindow = 210;
+            const int MinFinaleStars = 6;
+            const int FinaleStarRange = 5;
+            const int FinaleStarWindow = 210;
             {
                 // Six to 10 small stars at scale 0.6.
-                int count = MinGazerFrames + this.random.Next(GazerRangeFrames);
+                int count = MinFinaleStars + this.random.Next(FinaleStarRange);
                 for (int i = 0; i < count; i += 1)
                 {
                     double x = this.columns * (0.15 + (this.random.NextDouble() * 0.7));
                     double y = this.rows * (0.12 + (this.random.NextDouble() * 0.22));
-                    int delay = accentFrame + this.random.Next(FinaleGazerWindow);
+                    int delay = accentFrame + this.random.Next(FinaleStarWindow);
                     this.ScheduleRocket(delay, x, y, FireworkType.Star, this.RandomColor(), 0.6, FloatMode.Never);
                 }
             }
 
             const double BigStarScale = 1.8;
-            double gazerX = this.columns * (0.5 + ((this.random.NextDouble() - 0.5) * 0.06));
-            double gazerY = this.rows * (0.32 + (this.random.NextDouble() * 0.06));
+            double bigStarX = this.columns * (0.5 + ((this.random.NextDouble() - 0.5) * 0.06));
+            double bigStarY = this.rows * (0.32 + (this.random.NextDouble() * 0.06));
             // The big star launches 105 frames after accentFrame, about midway through the accent
             // windows.
-            this.ScheduleRocket(accentFrame + 105, gazerX, gazerY, FireworkType.Star, this.RandomColor(), BigStarScale, FloatMode.Never);
+            this.ScheduleRocket(accentFrame + 105, bigStarX, bigStarY, FireworkType.Star, this.RandomColor(), BigStarScale, FloatMode.Never);
         }
 
         /// <summary>
@@ -531,7 +530,7 @@ namespace MystifyScreensaver
             const int MinNoiseShells = 80;
             const int MaxNoiseShells = 130;
             const int NoiseWindowFrames = 240;
-            this.finaleBusy = 620;
+            this.finaleQuietFrames = 620;
             // Next(51) gives 80 to 130 shells.
             int count = MinNoiseShells + this.random.Next(MaxNoiseShells - MinNoiseShells + 1);
             for (int i = 0; i < count; i += 1)
@@ -548,16 +547,16 @@ namespace MystifyScreensaver
         {
             const int MinSmileShells = 45;
             const int MaxSmileShells = 75;
-            const int NoiseWindowFrames = 240;
+            const int SmileWindowFrames = 240;
             const int SmilesFinaleEndDelay = 340;
 
-            this.finaleBusy = 560;
+            this.finaleQuietFrames = 560;
             int count = MinSmileShells + this.random.Next(MaxSmileShells - MinSmileShells + 1);
             for (int i = 0; i < count; i += 1)
             {
                 double x = this.columns * (0.08 + (this.random.NextDouble() * 0.84));
                 double y = this.rows * (0.1 + (this.random.NextDouble() * 0.42));
-                int delay = this.random.Next(NoiseWindowFrames);
+                int delay = this.random.Next(SmileWindowFrames);
                 this.ScheduleRocket(delay, x, y, this.RandomSmileType(), this.RandomColor(), 1.0);
             }
 
@@ -575,7 +574,7 @@ namespace MystifyScreensaver
             const int WaveSweepDuration = 80;
             const int WaveFinaleEndDelay = 360;
             const int WaveSweepGap = 120;
-            this.finaleBusy = 620;
+            this.finaleQuietFrames = 620;
             for (int sweep = 0; sweep < WaveSweeps; sweep += 1)
             {
                 // Sweeps start at frames 0, 120 and 240, each crossing the screen in about 80
@@ -598,11 +597,11 @@ namespace MystifyScreensaver
                 }
             }
 
-            double pictureX = this.columns * (0.5 + ((this.random.NextDouble() - 0.5) * 0.05));
-            double pictureY = this.rows * (0.28 + (this.random.NextDouble() * 0.05));
+            double closingStarX = this.columns * (0.5 + ((this.random.NextDouble() - 0.5) * 0.05));
+            double closingStarY = this.rows * (0.28 + (this.random.NextDouble() * 0.05));
             // At 360 frames the closing star follows the last sweep, whose final shell leaves at
             // about 317.
-            this.ScheduleRocket(WaveFinaleEndDelay, pictureX, pictureY, FireworkType.Star, this.RandomColor(), 1.0, FloatMode.Always);
+            this.ScheduleRocket(WaveFinaleEndDelay, closingStarX, closingStarY, FireworkType.Star, this.RandomColor(), 1.0, FloatMode.Always);
         }
 
         private FireworkType RandomSmileType()

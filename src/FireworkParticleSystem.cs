@@ -34,7 +34,7 @@ internal sealed class FireworkParticleSystem
 
     // The trail arrays live in a pool instead of being allocated per particle: they are handed
     // out on first use and returned when the particle is removed. The pool holds PoolCapacity sets.
-    private readonly Stack<(double[] X, double[] Y, double[] Brightness)> trailPool = new(MaxParticles + SpawnHeadroom);
+    private readonly Stack<(double[] X, double[] Y, double[] Brightness)> trailPool = new(PoolCapacity);
 
     // The glow radius a particle deposits with; floating glitter uses a smaller one.
     private const int ParticleGlowRadius = 3;
@@ -64,9 +64,9 @@ internal sealed class FireworkParticleSystem
         this.canvas = canvas;
         for (int i = 0; i < PoolCapacity; i++)
         {
-            // Each set holds 14 samples. TrailNext wraps at TrailLength, so a TrailLength above 14
-            // would index past these arrays.
-            trailPool.Push((new double[14], new double[14], new double[14]));
+            // Each set holds MaxTrailLength samples. TrailNext wraps at TrailLength, so a longer
+            // TrailLength would index past these arrays.
+            trailPool.Push((new double[FireworkShell.MaxTrailLength], new double[FireworkShell.MaxTrailLength], new double[FireworkShell.MaxTrailLength]));
         }
     }
 
@@ -83,11 +83,11 @@ internal sealed class FireworkParticleSystem
         // trail length.
         int start = particles.Count;
         FireworkShell.CreateBurst(type, x, y, color, random, particles, scale);
-        int trail = FireworkShell.TrailLength(type);
+        int trailLength = FireworkShell.TrailLength(type);
         for (int index = start; index < particles.Count; index++)
         {
             FireworkParticle particle = particles[index];
-            particle.TrailLength = trail;
+            particle.TrailLength = trailLength;
             if (floaty)
             {
                 particle.FloatOnDeath = true;
@@ -343,7 +343,7 @@ internal sealed class FireworkParticleSystem
         particle.VelocityX = 0;
         particle.VelocityY = 0.3;
         // Float life is 70 to 139 frames.
-        particle.Life = FloatMinLife + random.Next(FloatMinLife);
+        particle.Life = FloatMinLife + random.Next(FloatMaxLife - FloatMinLife);
         particle.SwayPhase = random.NextDouble() * Math.PI * 2;
 
         // A slow, gentle sway.
@@ -392,7 +392,7 @@ internal sealed class FireworkParticleSystem
             : 1.0;
         // On about half of the frames, a twinkling particle drops to 0.15 of its brightness.
         double twinkle = particle.Twinkle && random.NextDouble() < 0.5
-            ? FloatGravityScale
+            ? 0.15
             : 1.0;
         if (particle.Flare)
         {

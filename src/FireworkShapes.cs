@@ -119,21 +119,21 @@ internal static class FireworkShapes
             // Ten vertices 36° apart, starting straight up, alternate between radius 16 and 6.4.
             // Each edge gets 10 points with t below 1, so no vertex is added twice, giving 100
             // particles.
-            double outerAngle = Math.PI / 2 + (i * Math.PI / 5);
-            double innerAngle = Math.PI / 2 + ((i + 1) * Math.PI / 5);
-            double outerRadius = i % 2 == 0 ? 16 : 16 * 0.4;
-            double innerRadius = (i + 1) % 2 == 0 ? 16 : 16 * 0.4;
+            double startAngle = Math.PI / 2 + (i * Math.PI / 5);
+            double endAngle = Math.PI / 2 + ((i + 1) * Math.PI / 5);
+            double startRadius = i % 2 == 0 ? 16 : 16 * 0.4;
+            double endRadius = (i + 1) % 2 == 0 ? 16 : 16 * 0.4;
 
-            double outerX = Math.Cos(outerAngle) * outerRadius;
-            double outerY = Math.Sin(outerAngle) * outerRadius;
-            double innerX = Math.Cos(innerAngle) * innerRadius;
-            double innerY = Math.Sin(innerAngle) * innerRadius;
+            double startX = Math.Cos(startAngle) * startRadius;
+            double startY = Math.Sin(startAngle) * startRadius;
+            double endX = Math.Cos(endAngle) * endRadius;
+            double endY = Math.Sin(endAngle) * endRadius;
 
             for (int s = 0; s < steps; s++)
             {
                 double t = (double)s / steps;
-                double px = outerX + (innerX - outerX) * t;
-                double py = outerY + (innerY - outerY) * t;
+                double px = startX + (endX - startX) * t;
+                double py = startY + (endY - startY) * t;
                 AddShapePoint(x, y, px, py, color, projection, random, particles, scale);
             }
         }
@@ -155,13 +155,12 @@ internal static class FireworkShapes
     private static void AddStem(double x, double y, Color color, ShapeProjection projection,
         Random random, List<FireworkParticle> particles, double apexY, double scale)
     {
-        double sc1x = 0;
-        double sc1y = apexY;
-        double sc2x = -4.5;
+        double apexX = 0;
+        double baseLeftX = -4.5;
         // A triangle with its apex at apexY and its base corners 11 units lower at x = ±4.5.
-        double sc2y = apexY - 11;
-        double sc3x = 4.5;
-        double sc3y = apexY - 11;
+        double baseLeftY = apexY - 11;
+        double baseRightX = 4.5;
+        double baseRightY = apexY - 11;
 
         int steps = 18;
         for (int i = 0; i < steps; i++)
@@ -174,34 +173,27 @@ internal static class FireworkShapes
 
             if (segment == 0)
             {
-                px = sc1x + (sc2x - sc1x) * localT;
-                py = sc1y + (sc2y - sc1y) * localT;
+                px = apexX + (baseLeftX - apexX) * localT;
+                py = apexY + (baseLeftY - apexY) * localT;
             }
             else if (segment == 1)
             {
-                px = sc2x + (sc3x - sc2x) * localT;
-                py = sc2y + (sc3y - sc2y) * localT;
+                px = baseLeftX + (baseRightX - baseLeftX) * localT;
+                py = baseLeftY + (baseRightY - baseLeftY) * localT;
             }
             else
             {
-                px = sc3x + (sc1x - sc3x) * localT;
-                py = sc3y + (sc1y - sc3y) * localT;
+                px = baseRightX + (apexX - baseRightX) * localT;
+                py = baseRightY + (apexY - baseRightY) * localT;
             }
 
             AddShapePoint(x, y, px, py, color, projection, random, particles, scale);
         }
     }
 
-    private static void AddShapePoint(double x, double y, double shapeX, double shapeY, Color color,
-        ShapeProjection projection, Random random, List<FireworkParticle> particles,
-        double scale = 1)
-    {
-        AddShapePointColor(x, y, shapeX, shapeY, color, projection, random, particles, scale);
-    }
-
     /// <summary>Adds one particle of a shape: the shape point, jittered a little and turned by
     /// the projection, becomes the particle's launch velocity from the burst centre.</summary>
-    private static void AddShapePointColor(double x, double y, double shapeX, double shapeY,
+    private static void AddShapePoint(double x, double y, double shapeX, double shapeY,
         Color color, ShapeProjection projection, Random random, List<FireworkParticle> particles,
         double scale = 1)
     {
@@ -233,7 +225,7 @@ internal static class FireworkShapes
         for (int i = 0; i < count; i++)
         {
             double angle = i / (double)count * Math.PI * 2;
-            AddShapePointColor(x, y, Math.Cos(angle) * 16, Math.Sin(angle) * 16, ink, projection,
+            AddShapePoint(x, y, Math.Cos(angle) * 16, Math.Sin(angle) * 16, ink, projection,
                 random, particles);
         }
 
@@ -249,7 +241,7 @@ internal static class FireworkShapes
             // i runs up to arcSteps inclusive, giving 29 points including both ends.
             double angle = Math.PI * (1.15 + (0.7 * t));
 
-            AddShapePointColor(x, y, Math.Cos(angle) * 9.5, Math.Sin(angle) * 9.5 - 1, ink,
+            AddShapePoint(x, y, Math.Cos(angle) * 9.5, Math.Sin(angle) * 9.5 - 1, ink,
                 projection, random, particles);
         }
     }
@@ -261,7 +253,7 @@ internal static class FireworkShapes
         for (int i = 0; i < count; i++)
         {
             double angle = i / (double)count * Math.PI * 2;
-            AddShapePointColor(x, y, centerX + (Math.Cos(angle) * 2.2),
+            AddShapePoint(x, y, centerX + (Math.Cos(angle) * 2.2),
                 centerY + (Math.Sin(angle) * 2.2), color, projection, random, particles);
         }
     }

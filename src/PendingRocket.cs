@@ -6,7 +6,7 @@ namespace MystifyScreensaver
         /// <summary>
         /// Frames of launch delay left; the burst fields below are already fixed.
         /// </summary>
-        public int FramesUntil;
+        public int FramesUntilLaunch;
         public double TargetX;
         public double TargetY;
         public FireworkType Type;
